@@ -262,6 +262,9 @@ namespace MideLin
         public string TestSensors()
         {
             packetEndChar = '!';
+            // Clears the old fields so GetTestSensorData reads this test's two status fields.
+            comString = "";
+            dataList.Clear();
             // For 300 ms the handler sends every byte to GetTestSensorData. Bytes that arrive
             // after that go through the race parser.
             packetType = 'T';

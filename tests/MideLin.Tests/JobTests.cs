@@ -113,9 +113,10 @@ public class JobTests : IClassFixture<BoxFixture>
     [Fact]
     public void TestSensorsShowsEachReply()
     {
-        int[] first = Sensors();
-        Assert.Equal(new[] { "T" }, box.Got(1));
+        int[] first = Sensors(), second = Sensors();
+        Assert.Equal(new[] { "T", "T" }, box.Got(2));
         Assert.Equal(new[] { 1, 0, 1, 0, 0, 0, 0, 1, 0, 1, 0, 0 }, first);
+        Assert.Equal(new[] { 0, 1, 0, 0, 0, 0, 0, 1, 0, 0, 0, 1 }, second);
     }
 
     [Fact]
