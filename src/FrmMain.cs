@@ -22,14 +22,12 @@ namespace MideLin
             Height = 260;
             cmbTreeType.Items.AddRange(new object[] { "Full", "Full Dial-in", "Full Index", "Pro", "Pro Dial-in", "Pro Index" });
             cmbTreeType.SelectedIndex = 0;
-            Button btnStart = new Button { Text = "Start" };
-            btnStart.Click += (s, e) =>
+            Button btnStart = FrmSettings.Button("Start", () =>
             {
                 g.Hardware.SendDialin(txtDialin1.Text, txtDialin2.Text);
                 g.Hardware.Start(new RunModel(), new RunModel());
-            };
-            Button btnSettings = new Button { Text = "Settings" };
-            btnSettings.Click += (s, e) => g.FrmSettings.ShowDialog(this);
+            });
+            Button btnSettings = FrmSettings.Button("Settings", () => g.FrmSettings.ShowDialog(this));
             // The event comes on the serial thread, so the labels are set on the UI thread.
             Load += (s, e) => g.Hardware.RaceCompletedEvent += (o, race) => BeginInvoke(new Action(() =>
             {

@@ -51,7 +51,7 @@ namespace MideLin
                 m.LeftIt2, m.RightIt2, m.LeftSpeed, m.RightSpeed, m.LeftFinish, m.RightFinish);
         }
 
-        static Button Button(string text, Action click)
+        internal static Button Button(string text, Action click)
         {
             Button button = new Button { Text = text, AutoSize = true };
             button.Click += (s, e) => click();
