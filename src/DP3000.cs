@@ -316,6 +316,7 @@ namespace MideLin
                 MessageBox.Show("Port not Selected or no Ports Found");
                 return;
             }
+            serialPort?.Close();
             serialPort = new SerialPort();
             if (serialPort != null)
             {

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using DP900Library;
 using MideLin;
@@ -95,6 +97,16 @@ public class JobTests : IClassFixture<BoxFixture>
         Assert.Equal(new[] { "A", "0", "7000", "N", "2" }, box.Got(5));
         Assert.Equal(new object[] { 0.39m, 10.80m, 53.57m, 1 }, new object[] { race.runR.RT, race.runR.ET, race.runR.Speed, race.runR.Position });
         Assert.Equal(2, race.runL.Position);
+    }
+
+    [Fact]
+    public void OpenAgainClosesThePortBefore()
+    {
+        SerialPort before = (SerialPort)typeof(DP3000).GetField("serialPort", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g.Hardware);
+        g.Hardware.OpenComPort(before.PortName);
+        Assert.False(before.IsOpen);
+        g.Hardware.TurnTreeOff();
+        Assert.Equal(new[] { "O" }, box.Got(1));
     }
 
     [Fact]
