@@ -387,7 +387,7 @@ namespace MideLin
                             comString = "";
                         }
                         else
-                        if (inChar == '!')  //race sent back
+                        if (inChar == '!' && dataList.Count > (int)sensorR.TT)  //race sent back
                         {
                             RaceCompletedEventArgs race = new RaceCompletedEventArgs();
                             race.runL = run1;
@@ -489,7 +489,7 @@ namespace MideLin
             decimal xx;
             // Start clears dataList, so these indices count newline-terminated fields since the
             // race began: left lane at even indices 2 to 12, right lane at odd 3 to 13. The '!'
-            // must come after at least 14 fields, or the indexing throws. A field that fails to
+            // ends a race only after at least 14 fields, so the indexing holds. A field that fails to
             // parse leaves xx at 0, so that time becomes 0.
             decimal.TryParse(dataList[(int)sensorL.RT], out xx); 
             // The box reports in ticks of 1/10000 s, e.g. 4567 becomes 0.4567 s.

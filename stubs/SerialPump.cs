@@ -11,6 +11,12 @@ public static class SerialPump
 {
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
+    /// <summary>
+    /// What the program's handler last threw. It still ends the thread, which ends the program unless the
+    /// host's policy (a test host's) keeps it alive.
+    /// </summary>
+    public static Exception Thrown;
+
     [STAThread]
     public static void Main(string[] args)
     {
@@ -38,7 +44,11 @@ public static class SerialPump
                     // A handler that waits on a message box holds up later data for 200 ms at most.
                     while (port != null && port.IsOpen && port.BytesToRead > 0)
                     {
-                        Thread handler = new Thread(() => raise.Invoke(port, new[] { received })) { IsBackground = true };
+                        Thread handler = new Thread(() =>
+                        {
+                            try { raise.Invoke(port, new[] { received }); }
+                            catch (TargetInvocationException e) { Thrown = e.InnerException; throw; }
+                        }) { IsBackground = true };
                         handler.Start();
                         handler.Join(200);
                     }

@@ -25,7 +25,7 @@ public class BoxFixture : IDisposable
         string replies = Path.Combine(folder, "replies.txt"), port = Path.Combine(folder, "port");
         File.WriteAllLines(replies, new[] {
             "race 0 0 4567 5012 20000 21000 50000 52000 80000 83000 104000 110000 112345 118000",
-            "race 0 0 5100 3900 20500 19800 51000 50500 81000 80200 105000 103500 114000 111900",
+            "race 0 0 5100 3900 20500 19800 51000 50500 81000 80200 105000 103500 114000 111900", "race 0 0 4567",
             "sensors 20 40", "sensors 8 136" });
         box = Process.Start(new ProcessStartInfo("python3", string.Join(" ",
             Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/box.py"), port, replies))
@@ -97,6 +97,11 @@ public class JobTests : IClassFixture<BoxFixture>
         Assert.Equal(new[] { "A", "0", "7000", "N", "2" }, box.Got(5));
         Assert.Equal(new object[] { 0.39m, 10.80m, 53.57m, 1 }, new object[] { race.runR.RT, race.runR.ET, race.runR.Speed, race.runR.Position });
         Assert.Equal(2, race.runL.Position);
+
+        // A reply that ends before its 14 fields is no race.
+        Assert.Null(Race(0, "11.2", "10.5"));
+        Assert.Null(SerialPump.Thrown);
+        Assert.Equal(new[] { "A", "0", "7000", "N" }, box.Got(4));
     }
 
     [Fact]
