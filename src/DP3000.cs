@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Globalization;
 using System.IO.Ports;
 using System.Windows.Forms;
 using System.Collections.Generic;
@@ -67,12 +68,11 @@ namespace MideLin
         #endregion
         public void SendAllConfigSettingsToHardware()
         {
-            // Fills the field first, so decimal.Parse here and StrToDecimal below do not get empty
-            // text.
+            // Fills the field first, so StrToDecimal here and below does not get empty text.
             if (g.FrmSettings.txtFullTreeOnTimeSeconds.Text == "")
                 g.FrmSettings.txtFullTreeOnTimeSeconds.Text = ".500";
             // Seconds to ticks, e.g. ".500" becomes 5000 ticks.
-            string strFullTreeTimeOnMicro = (decimal.Parse(g.FrmSettings.txtFullTreeOnTimeSeconds.Text) * 10000).ToString();
+            string strFullTreeTimeOnMicro = (h.StrToDecimal(g.FrmSettings.txtFullTreeOnTimeSeconds.Text, 3) * 10000).ToString(CultureInfo.InvariantCulture);
             sendToPortLn("B" + strFullTreeTimeOnMicro);
 
             // Timeout seconds to ticks, e.g. 10 becomes 100000.

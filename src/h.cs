@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -17,12 +18,13 @@ namespace MideLin
         }
 
         /// <summary>
-        /// The text's decimal rounded to the given places; 0 when it does not parse.
+        /// The text's decimal, with '.' as the decimal point whatever the system's culture, rounded to
+        /// the given places; 0 when it does not parse.
         /// </summary>
         public static decimal StrToDecimal(string str, int places)
         {
             decimal result;
-            if (!decimal.TryParse(str, out result))
+            if (!decimal.TryParse(str, NumberStyles.Number, CultureInfo.InvariantCulture, out result))
                 return 0;
             return Math.Round(result, places);
         }

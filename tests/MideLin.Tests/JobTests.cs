@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -123,8 +124,23 @@ public class JobTests : IClassFixture<BoxFixture>
         form.cmbTimeOut.SelectedItem = "15";
         form.optFakeStage.Checked = true;
         form.chkInvertSensorSignal.Checked = form.chkTrueStart.Checked = form.chkInvertTreeSignal.Checked = true;
-        g.Hardware.SendAllConfigSettingsToHardware();
+        // On a system whose decimal point is a comma, the fields still read as the program writes them.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            g.Hardware.SendAllConfigSettingsToHardware();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         Assert.Equal(new[] { "B5000.000", "C150000", "U0", "S", "O", "Y", "B3000", "K5000", "t1", "I" }, box.Got(10));
+
+        // A tree time that is not a number sends 0 and the rest of the settings.
+        form.txtFullTreeOnTimeSeconds.Text = "0.5 s";
+        g.Hardware.SendAllConfigSettingsToHardware();
+        Assert.Equal(new[] { "B0", "C150000", "U0", "S", "O", "Y", "B3000", "K0", "t1", "I" }, box.Got(10));
     }
 
     [Fact]
