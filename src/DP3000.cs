@@ -5,13 +5,12 @@ using System.IO.Ports;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using DP900Library;
-using MideLin;
 
 namespace MideLin
 {
     class DP3000 : IHardware
     {
-        #region Variablewes
+        #region Variables
         RunModel run1, run2;
         const int packetMaxLength = 100;
 
@@ -278,7 +277,7 @@ namespace MideLin
         public void AutoSetComPort()
         {
             TrackmateFound = false;
-            string[] ComPortNames = System.IO.Ports.SerialPort.GetPortNames();
+            string[] ComPortNames = SerialPort.GetPortNames();
             if (ComPortNames.Length == 0)
             {
                 h.MessageOnTop("No ports...Trackmate not found on system");
