@@ -222,13 +222,11 @@ namespace MideLin
         }
         public void SetTimout(int timeOut)
         {
-            string strValue = timeOut.ToString();
-            sendToPortLn("C" + strValue);
+            sendToPortLn("C" + timeOut);
         }
         public void SetDeglitch(int ticks)
         {
-            string strValue = ticks.ToString();
-            sendToPortLn("C" + strValue);
+            sendToPortLn("C" + ticks);
         }
         public void SetTrueStartOn()
         {
@@ -242,13 +240,11 @@ namespace MideLin
         }
         public void SetProTreeTime(int ticks)
         {
-            string strValue = ticks.ToString();
-            sendToPortLn("B" + strValue);
+            sendToPortLn("B" + ticks);
         }
         public void SetFullTreeTime(int ticks)
         {
-            string strValue = ticks.ToString();
-            sendToPortLn("K" + strValue);
+            sendToPortLn("K" + ticks);
         }
         public void SetTreeSignal(int value)
         {
