@@ -481,51 +481,51 @@ namespace MideLin
         {
             race.runL.LaneNum = 1;
             race.runL.Time = DateTime.Now;
-            decimal xx;
+            decimal ticks;
             // Start clears dataList, so these indices count newline-terminated fields since the
             // race began: left lane at even indices 2 to 12, right lane at odd 3 to 13. The '!'
             // ends a race only after at least 14 fields, so the indexing holds. A field that fails to
-            // parse leaves xx at 0, so that time becomes 0.
-            decimal.TryParse(dataList[(int)sensorL.RT], out xx); 
+            // parse leaves ticks at 0, so that time becomes 0.
+            decimal.TryParse(dataList[(int)sensorL.RT], out ticks); 
             // The box reports in ticks of 1/10000 s, e.g. 4567 becomes 0.4567 s.
-            race.runL.RT = xx / 10000;
+            race.runL.RT = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorL.IT1], out xx);
-            race.runL.IT1 = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorL.IT1], out ticks);
+            race.runL.IT1 = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorL.IT2], out xx);
-            race.runL.IT2 = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorL.IT2], out ticks);
+            race.runL.IT2 = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorL.IT3], out xx);
-            race.runL.IT3 = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorL.IT3], out ticks);
+            race.runL.IT3 = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorL.ITspeed], out xx);
-            race.runL.ITspeed = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorL.ITspeed], out ticks);
+            race.runL.ITspeed = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorL.TT], out xx);
-            race.runL.TT = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorL.TT], out ticks);
+            race.runL.TT = ticks / 10000;
 
 
             race.runR.LaneNum = 2;
             race.runR.Time = DateTime.Now;
 
-            decimal.TryParse(dataList[(int)sensorR.RT], out xx);
-            race.runR.RT = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorR.RT], out ticks);
+            race.runR.RT = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorR.IT1], out xx);
-            race.runR.IT1 = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorR.IT1], out ticks);
+            race.runR.IT1 = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorR.IT2], out xx);
-            race.runR.IT2 = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorR.IT2], out ticks);
+            race.runR.IT2 = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorR.IT3], out xx);
-            race.runR.IT3 = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorR.IT3], out ticks);
+            race.runR.IT3 = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorR.ITspeed], out xx);
-            race.runR.ITspeed = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorR.ITspeed], out ticks);
+            race.runR.ITspeed = ticks / 10000;
 
-            decimal.TryParse(dataList[(int)sensorR.TT], out xx);
-            race.runR.TT = xx / 10000;
+            decimal.TryParse(dataList[(int)sensorR.TT], out ticks);
+            race.runR.TT = ticks / 10000;
 
             race.runL.Speed = g.Controller.CalculateSpeed(race.runL.ITspeed, race.runL.TT);
             race.runR.Speed = g.Controller.CalculateSpeed(race.runR.ITspeed, race.runR.TT);
