@@ -358,8 +358,7 @@ namespace MideLin
                     {
                         GetTestSensorData();
                     }
-
-                    if (packetType == 'N')
+                    else if (packetType == 'N')
                     {
                         char inChar = (char)serialPort.ReadChar();
                         // A 'D' anywhere in the stream marks the box as found; AutoSetComPort
